@@ -48,7 +48,7 @@ namespace Common
 		/// <summary>
 		/// Сохранить удаление записи.
 		/// </summary>
-		public static bool RemoveItem(Sql.HistoryObject obj, IDbConnection conn, IDbTransaction tran, 
+		public static bool RemoveItem(CMN.IHistoryObject obj, IDbConnection conn, IDbTransaction tran, 
 			ref string err)
 		{
 			// Type 0 means the object keeps no history, so the call reports success without
@@ -62,7 +62,7 @@ namespace Common
 			return r.DBCreate(conn, tran, ref err);
 		}
 
-		public static bool UpdateItem(Sql.HistoryObject obj, IDbConnection conn, IDbTransaction tran, ref string err)
+		public static bool UpdateItem(CMN.IHistoryObject obj, IDbConnection conn, IDbTransaction tran, ref string err)
 		{
 			if (obj.GetHistoryType() == 0) return true;
 			string value = obj.GetHistoryValue();

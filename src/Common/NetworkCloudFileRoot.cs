@@ -230,6 +230,7 @@ namespace Common
         /// </summary>
         private bool CreateInDB(IDbConnection conn, int chunk, ref string err, string[] crypto = null)
         {
+            init();
             Hash = MakeHash(data_);
             if (Hash == null) return false;
             if (!IsSafeName(this.Table)) return false;
@@ -314,6 +315,8 @@ namespace Common
                 // "scan.pdf" becomes "scan".
                 item.Title = (title == null ? f.Name.Substring(0, f.Name.LastIndexOf(f.Extension)) : title);
                 item.data_ = File.ReadAllBytes(path);
+                item.GZip = compress;
+                item.Crypt = encrypt;
                 if (item.CreateInDB(conn, 750000, ref err, crypto)) return item;
             }
             return null;
@@ -419,6 +422,7 @@ namespace Common
                 if (this.Save(compress, encrypt, crypto))
                 {
                     NetworkFileFacade.DeleteCloudNetworkFile(removed.Section, removed.UID);
+                    return true;
                 }
             }
 
@@ -671,7 +675,7 @@ namespace Common
         /// </summary>
         public System.Drawing.Image ErrorImage(String msg, int width, int height)
         {
-            using (var bitmap = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format16bppRgb555))
+            using (var bitmap = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
             {
                 using (var g = System.Drawing.Graphics.FromImage(bitmap))
                 {

@@ -152,7 +152,7 @@ namespace Common.Shapes
                 maxY = Math.Max(p.Y, maxY);
             }
 
-            this.Width = (int)(maxX - minX);
+            base.Width = (int)(maxX - minX);
             this.Height = (int)(maxY - minY);
             this.Left = (int) minX ;
             this.Top = (int) minY ;
