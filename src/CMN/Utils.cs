@@ -13,16 +13,22 @@ namespace CMN
         public static byte[] Encrypt(byte[] data, string key16, string key32)
         {
             using (Aes aes = Aes.Create())
-            using (ICryptoTransform t = aes.CreateEncryptor(Encoding.UTF8.GetBytes(key32), Encoding.UTF8.GetBytes(key16)))
             {
-                return t.TransformFinalBlock(data, 0, data.Length);
+                return Transform(aes.CreateEncryptor(Encoding.UTF8.GetBytes(key32), Encoding.UTF8.GetBytes(key16)), data);
             }
         }
 
         public static byte[] Decrypt(byte[] data, string key16, string key32)
         {
             using (Aes aes = Aes.Create())
-            using (ICryptoTransform t = aes.CreateDecryptor(Encoding.UTF8.GetBytes(key32), Encoding.UTF8.GetBytes(key16)))
+            {
+                return Transform(aes.CreateDecryptor(Encoding.UTF8.GetBytes(key32), Encoding.UTF8.GetBytes(key16)), data);
+            }
+        }
+
+        private static byte[] Transform(ICryptoTransform t, byte[] data)
+        {
+            using (t)
             {
                 return t.TransformFinalBlock(data, 0, data.Length);
             }
