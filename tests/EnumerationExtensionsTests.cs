@@ -29,6 +29,7 @@ namespace Common.Tests
 
             Assert.Equal("Dark red", Shade.Red.Description());
             Assert.Equal("Green", Shade.Green.Description());
+            Assert.Equal("3", ((Shade)3).Description());
         }
     }
 }

@@ -68,6 +68,14 @@ namespace Common.Tests
             FileNetworkItem made = items[0].AddToPackage(new[] { b }, true, true);
             Assert.NotEqual(items[0].UID, made.UID);
             Assert.Equal(new[] { items[0].UID }, made.PackageItems.Take(1).Select(i => i.UID));
+
+            // Members kept without gzip or encryption are not read back by PackageItems, yet
+            // the package list still grows and shrinks by their uids.
+            FileNetworkItem plain = FileNetworkItem.SavePackage(new[] { a }, section, false, false, null).AddToPackage(new[] { b }, false, false);
+            string[] uids = Encoding.UTF8.GetString(plain.Data).Split('\n');
+            Assert.Equal(2, uids.Length);
+            Assert.True(plain.RemoveFromPackage(FileNetworkItem.Get(section, uids[0], false, false), false, false));
+            Assert.Equal(uids[1], Encoding.UTF8.GetString(FileNetworkItem.Get(section, plain.UID, false, false).Data));
         }
 
         [Fact]

@@ -86,14 +86,18 @@ namespace Common.Tests
                 Assert.True(HistoryRecord.RemoveItem(client, conn, null, ref err), err);
                 Assert.Equal(1L, Convert.ToInt64(Db.Scalar(conn, "select count(*) from history where obj_value is null and obj_type=" + type)));
 
-                HistoryRecord r = Assert.Single(Load(conn, type, 8, ""));
+                // The earlier change stays in the list beside the removal.
+                var list = Load(conn, type, 8, "");
+                Assert.Equal(2, list.Count);
+                Assert.Equal(client.GetHistoryValue(), list[0].getString("obj_value"));
+                HistoryRecord r = list[1];
                 Assert.Equal("", r.getString("obj_value"));
                 Assert.Equal("id: 8\n", new HistoryRecord.DefaultDecoder(new[] { type }, "").Text(r));
             }
         }
 
         [Fact]
-        public void NothingIsWrittenForTypeZeroOrAnEmptyValueAndFailuresAreReported()
+        public void NothingIsWrittenForTypeZeroAndFailuresAreReported()
         {
             uint type = NewType();
             string err = null;
@@ -102,7 +106,6 @@ namespace Common.Tests
                 object before = Db.Scalar(conn, "select count(*) from history");
                 Assert.True(HistoryRecord.UpdateItem(new Client { Id = 1 }, conn, null, ref err));
                 Assert.True(HistoryRecord.RemoveItem(new Client { Id = 1 }, conn, null, ref err));
-                Assert.False(HistoryRecord.UpdateItem(conn, null, ref err, 1, type, "", 0));
                 Assert.Equal(before, Db.Scalar(conn, "select count(*) from history"));
 
                 // The files database has no history table.

@@ -78,6 +78,8 @@ namespace Common
 		{
 			List<string> chunks = new List<string>();
 			string s = objectValue;
+			// An empty value is one empty part.
+			if (s.Length == 0) chunks.Add(s);
 
 			// The last part may be shorter, so Substring(i) takes whatever remains.
 			for (int i = 0; i < s.Length; i += 245)
@@ -188,30 +190,34 @@ namespace Common
 
 			if (ok)
 			{
-				// Keyed by "type_id". A row that joins neither way replaces the current record, so
-				// only the latest group per object reaches the result.
+				// Keyed by "type_id", the object's current record. A row that joins neither way
+				// starts a new record, and every record reaches the result in the order of its first
+				// row.
 				Dictionary<string, HistoryRecord> dict = new Dictionary<string, HistoryRecord>();
+				List_t joined = new List_t();
 				foreach (HistoryRecord r in result1)
 				{
 					string _key = r.ObjectType.ToString() + "_" + r.ObjectId.ToString();
 					if (!dict.ContainsKey(_key))
 					{
-						dict[_key] = r;
+						joined.Add(dict[_key] = r);
 					}
 					else if (r.DateRecord - dict[_key].DateRecord < tolerance || dict[_key].getString("obj_value").EndsWith("<->"))
 					{
-						// The marker is removed before appending, so the joined value matches the
-						// text that was split.
-						string s = dict[_key].getString("obj_value").Replace("<->", "") + r.getString("obj_value");
+						// The trailing marker is removed before appending, so the joined value
+						// matches the text that was split.
+						string s = dict[_key].getString("obj_value");
+						if (s.EndsWith("<->")) s = s.Substring(0, s.Length - 3);
+						s += r.getString("obj_value");
 						dict[_key].set("obj_value", s);
 					}
 					else
 					{
-						dict[_key] = r;
+						joined.Add(dict[_key] = r);
 					}
 				}
 
-				foreach (HistoryRecord r in dict.Values)
+				foreach (HistoryRecord r in joined)
 				{
 					// An empty filter lets every record through. Otherwise the joined value has to
 					// contain the filter text.

@@ -193,9 +193,9 @@ namespace Common
             get
             {
                 if (data_ == null) return null;
+                // The stream is left open: GDI+ reads from it for the image's whole lifetime.
                 MemoryStream m = new MemoryStream(data_);
                 var img = (data_ == null ? null : Image.FromStream(m));
-                m.Close();
                 return img;
             }
         }
@@ -413,9 +413,9 @@ namespace Common
             if (this.IsPackage)
             {
                 List<string> rs = new List<string>();
-                foreach (FileNetworkItem fi in this.PackageItems)
+                foreach (string uid in System.Text.Encoding.UTF8.GetString(this.data_).Split('\n'))
                 {
-                    if (fi.UID != removed.UID) rs.Add(fi.UID);
+                    if (uid != removed.UID) rs.Add(uid);
                 }
 
                 this.data_ = System.Text.Encoding.UTF8.GetBytes(string.Join("\n", rs.ToArray()));
@@ -671,7 +671,8 @@ namespace Common
 
         /// <summary>
         /// Draws the message in black at the centre of a white bitmap and returns a PNG-decoded
-        /// copy. The copy does not depend on the bitmap that is disposed here.
+        /// copy. The copy does not depend on the bitmap or the stream that are disposed here; it
+        /// reads from a stream of its own that stays open.
         /// </summary>
         public System.Drawing.Image ErrorImage(String msg, int width, int height)
         {
@@ -694,7 +695,7 @@ namespace Common
                 using (var m = new System.IO.MemoryStream())
                 {
                     bitmap.Save(m, System.Drawing.Imaging.ImageFormat.Png);
-                    return System.Drawing.Image.FromStream(m);
+                    return System.Drawing.Image.FromStream(new System.IO.MemoryStream(m.ToArray()));
                 }
             }
         }
@@ -710,9 +711,9 @@ namespace Common
                     return ErrorImage("Error!", 200, 200);
                 }
                 MemoryStream m = new MemoryStream(data_);
-                // Decodes without colour management or validation.
+                // Decodes without colour management or validation. The stream is left open:
+                // GDI+ reads from it for the image's whole lifetime.
                 var img = (data_ == null ? null : Image.FromStream(m, false, false));
-                m.Close();
                 return img;
             }
         }
@@ -823,7 +824,7 @@ namespace Common
             List<string> uids = new List<string>();
             if (this.IsPackage)
             {
-                foreach (FileNetworkItem fi in this.PackageItems) uids.Add(fi.UID);
+                uids.AddRange(System.Text.Encoding.UTF8.GetString(this.data_).Split('\n'));
             }
             else
             {

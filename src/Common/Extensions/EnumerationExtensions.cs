@@ -50,9 +50,10 @@ namespace Common.Extensions
             string description;
             if (!nameStorage.TryGetValue(e, out description))
             {
-                object[] attrs = e.GetType().GetField(e.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+                object[] attrs = e.GetType().GetField(e.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
-                // Without a DescriptionAttribute the member name is used as the description.
+                // Without a DescriptionAttribute, or for a value that is no single member (combined
+                // flags, an undefined number), the value's text is used as the description.
                 if (attrs == null || !attrs.Any())
                     description = e.ToString();
                 else

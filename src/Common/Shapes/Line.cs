@@ -175,6 +175,7 @@ namespace Common.Shapes
 
             // create a region with a generated path
             Region = new Region(path);
+            path.Dispose();
         }
     }
 }
