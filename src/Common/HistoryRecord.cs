@@ -31,7 +31,7 @@ namespace Common
 
 		#endregion
 
-		#region Constructories
+		#region Constructors
 
 		public HistoryRecord()
 		{
@@ -185,8 +185,8 @@ namespace Common
 		private static bool Load(IDbConnection conn, string query, List_t result, string valueFilter)
 		{
 			TimeSpan tolerance = new TimeSpan(0, 0, 0, 0, 200);
-			List_t result1 = new List_t();
-			bool ok = Sql.LoadList<HistoryRecord>(SqlMacros.QueryCommand(query, conn, null), result1);
+			List_t rows = new List_t();
+			bool ok = Sql.LoadList<HistoryRecord>(SqlMacros.QueryCommand(query, conn, null), rows);
 
 			if (ok)
 			{
@@ -195,25 +195,25 @@ namespace Common
 				// row.
 				Dictionary<string, HistoryRecord> dict = new Dictionary<string, HistoryRecord>();
 				List_t joined = new List_t();
-				foreach (HistoryRecord r in result1)
+				foreach (HistoryRecord r in rows)
 				{
-					string _key = r.ObjectType.ToString() + "_" + r.ObjectId.ToString();
-					if (!dict.ContainsKey(_key))
+					string key = r.ObjectType.ToString() + "_" + r.ObjectId.ToString();
+					if (!dict.ContainsKey(key))
 					{
-						joined.Add(dict[_key] = r);
+						joined.Add(dict[key] = r);
 					}
-					else if (r.DateRecord - dict[_key].DateRecord < tolerance || dict[_key].getString("obj_value").EndsWith("<->"))
+					else if (r.DateRecord - dict[key].DateRecord < tolerance || dict[key].getString("obj_value").EndsWith("<->"))
 					{
 						// The trailing marker is removed before appending, so the joined value
 						// matches the text that was split.
-						string s = dict[_key].getString("obj_value");
+						string s = dict[key].getString("obj_value");
 						if (s.EndsWith("<->")) s = s.Substring(0, s.Length - 3);
 						s += r.getString("obj_value");
-						dict[_key].set("obj_value", s);
+						dict[key].set("obj_value", s);
 					}
 					else
 					{
-						joined.Add(dict[_key] = r);
+						joined.Add(dict[key] = r);
 					}
 				}
 
