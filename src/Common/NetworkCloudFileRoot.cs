@@ -195,8 +195,7 @@ namespace Common
                 if (data_ == null) return null;
                 // The stream is left open: GDI+ reads from it for the image's whole lifetime.
                 MemoryStream m = new MemoryStream(data_);
-                var img = (data_ == null ? null : Image.FromStream(m));
-                return img;
+                return Image.FromStream(m);
             }
         }
 
@@ -456,13 +455,12 @@ namespace Common
         /// </summary>
         public string SaveTemporary()
         {
-            FileNetworkItem f = this;
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             folder += "\\adhtmp";
             Directory.CreateDirectory(folder);
-            folder += "\\" + Guid.NewGuid().ToString() + "." + f.Ext;
+            folder += "\\" + Guid.NewGuid().ToString() + "." + this.Ext;
 
-            string t = System.Text.Encoding.UTF8.GetString(f.Data);
+            string t = System.Text.Encoding.UTF8.GetString(this.Data);
             if (t.Contains("/javascript src=\"http"))
             {
                 t = t.Replace("/javascript src=\"http", "javascript tmp=\"http");
@@ -470,7 +468,7 @@ namespace Common
             }
             else
             {
-                File.WriteAllBytes(folder, f.Data);
+                File.WriteAllBytes(folder, this.Data);
             }
 
             return folder;
@@ -578,7 +576,7 @@ namespace Common
                 NetworkFileFacade.SaveCloudNetworkFile(section_, uid_, bb);
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             return false;
@@ -600,7 +598,7 @@ namespace Common
 
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             return false;
@@ -630,7 +628,7 @@ namespace Common
 
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             return false;
@@ -648,7 +646,7 @@ namespace Common
                 if (section != this.section_) return false;
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             return false;
@@ -663,7 +661,7 @@ namespace Common
                 if (!this.ReadPlainFile(q, false, false, null)) return false;
                 return true;
             }
-            catch (Exception err)
+            catch (Exception)
             {
             }
             return false;
@@ -713,8 +711,7 @@ namespace Common
                 MemoryStream m = new MemoryStream(data_);
                 // Decodes without colour management or validation. The stream is left open:
                 // GDI+ reads from it for the image's whole lifetime.
-                var img = (data_ == null ? null : Image.FromStream(m, false, false));
-                return img;
+                return Image.FromStream(m, false, false);
             }
         }
 

@@ -136,8 +136,8 @@ namespace Common.Shapes
             {
                 // Order becomes p1, edge1, p2, p3, edge2, p4, so each end gets a point at the edge
                 // itself.
-                points.Insert(1, new PointF(edge1_.X, edge1_.Y));
-                points.Insert(points.Count - 1, new PointF(edge2_.X, edge2_.Y));
+                points.Insert(1, edge1_);
+                points.Insert(points.Count - 1, edge2_);
             }
 
             float minX = edge1_.X;
@@ -171,7 +171,7 @@ namespace Common.Shapes
             }
             
             // The control is clipped to this polygon, so only the line shape is painted.
-            path.AddPolygon(pointsArray.ToArray());
+            path.AddPolygon(pointsArray);
 
             // create a region with a generated path
             Region = new Region(path);
