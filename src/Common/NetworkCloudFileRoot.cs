@@ -142,10 +142,10 @@ namespace Common
         /// </summary>
         public string SaveTemporary(Dictionary<string, string> replaces)
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            folder += "\\kdctmp";
-            Directory.CreateDirectory(folder);
-            folder += "\\" + Guid.NewGuid().ToString() + "." + this.Ext;
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            path += "\\kdctmp";
+            Directory.CreateDirectory(path);
+            path += "\\" + Guid.NewGuid().ToString() + "." + this.Ext;
             if (replaces != null)
             {
                 string t = System.Text.Encoding.UTF8.GetString(data_);
@@ -153,14 +153,14 @@ namespace Common
                 {
                     t = t.Replace(p, replaces[p]);
                 }
-                File.WriteAllText(folder, t);
+                File.WriteAllText(path, t);
             }
             else
             {
-                File.WriteAllBytes(folder, data_);
+                File.WriteAllBytes(path, data_);
             }
 
-            return folder;
+            return path;
         }
 
         private static bool LoadFile(uint rootId, string table, IDbConnection conn, ref byte[] data)
@@ -455,23 +455,23 @@ namespace Common
         /// </summary>
         public string SaveTemporary()
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            folder += "\\adhtmp";
-            Directory.CreateDirectory(folder);
-            folder += "\\" + Guid.NewGuid().ToString() + "." + this.Ext;
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            path += "\\adhtmp";
+            Directory.CreateDirectory(path);
+            path += "\\" + Guid.NewGuid().ToString() + "." + this.Ext;
 
             string t = System.Text.Encoding.UTF8.GetString(this.Data);
             if (t.Contains("/javascript src=\"http"))
             {
                 t = t.Replace("/javascript src=\"http", "javascript tmp=\"http");
-                System.IO.File.WriteAllText(folder, t);
+                System.IO.File.WriteAllText(path, t);
             }
             else
             {
-                File.WriteAllBytes(folder, this.Data);
+                File.WriteAllBytes(path, this.Data);
             }
 
-            return folder;
+            return path;
         }
 
         //Properties
@@ -791,7 +791,7 @@ namespace Common
             nf.section_ = section;
             nf.ext_ = "package";
             nf.title_ = (title == null ? "Package" : title);
-            List<string> cc = new List<string>();
+            List<string> uids = new List<string>();
 
             foreach (string p in paths)
             {
@@ -804,10 +804,10 @@ namespace Common
                 ni.title_ = f.Name;
                 ni.data_ = File.ReadAllBytes(p);
                 if (!ni.Save(compress, encrypt, crypto)) return null;
-                cc.Add(ni.uid_);
+                uids.Add(ni.uid_);
             }
 
-            nf.data_ = System.Text.Encoding.UTF8.GetBytes(string.Join("\n", cc));
+            nf.data_ = System.Text.Encoding.UTF8.GetBytes(string.Join("\n", uids));
             if (nf.Save(compress, encrypt, crypto)) return nf;
             return null;
         }
@@ -837,10 +837,10 @@ namespace Common
 
             // An existing package keeps its uid, so the new list replaces it in the cloud. A
             // single file gets a new package uid instead.
-            FileNetworkItem itemN = FileNetworkItem.MakePackage(uids.ToArray(), this.Section,
+            FileNetworkItem package = FileNetworkItem.MakePackage(uids.ToArray(), this.Section,
                 compress, encrypt, crypto,
                 IsPackage ? UID : null, title);
-            return itemN;
+            return package;
         }
     }
 }
